@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Web;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using PribeTec;
@@ -51,6 +50,7 @@ namespace CSharp
         public bool IsAlive()
         {
             var ret = false;
+            Globals._httpClient?.Dispose();
             Globals._httpClient = new HttpClient
             {
                 BaseAddress = new Uri(Globals._baseUrl)
@@ -59,8 +59,8 @@ namespace CSharp
             try
             {
                 var builder = new UriBuilder(Globals._baseUrl + Globals._isAliveAPI);
-                HttpClient client = new HttpClient();
-                ret = GetBooleanResponse(client.GetAsync(builder.Uri).Result);
+                using (HttpClient client = new HttpClient())
+                    ret = GetBooleanResponse(client.GetAsync(builder.Uri).Result);
             }
             catch (Exception e)
             {
@@ -95,10 +95,11 @@ namespace CSharp
                 builder.Query = "userId=" + Globals._user.UserId.ToString() + "&companyId=" + Globals._user.CompanyId.ToString();
 
                 HttpResponseMessage response = Globals._httpClient.GetAsync(builder.Uri).Result;
-                Globals._aircraftList = response.Content.ReadAsAsync<List<Aircraft>>().Result;
+                Globals._aircraftList = response.Content.ReadAsAsync<List<Aircraft>>().Result ?? new List<Aircraft>();
             }
             catch (Exception e)
             {
+                Globals._aircraftList = new List<Aircraft>();
                 _ErrorMsg = e.ToString();
             }
         }
@@ -118,6 +119,7 @@ namespace CSharp
             }
             catch (Exception e)
             {
+                Globals._aircraftLogList = null;
                 _ErrorMsg = e.ToString();
             }
         }
@@ -170,11 +172,11 @@ namespace CSharp
 
                 client.BaseAddress = new Uri(Globals._baseUrl);
 
-                //GET REQUEST
+                //POST REQUEST
                 var builder = new UriBuilder(Globals._baseUrl + Globals._authenticateUserAPI);
-                builder.Query = "userLogin=" + HttpUtility.UrlEncode(userLogin) + "&password=" + HttpUtility.UrlEncode(password);
+                var content = new FormUrlEncodedContent(new Dictionary<string, string> { { "userLogin", userLogin }, { "password", password } });
 
-                HttpResponseMessage response = client.GetAsync(builder.Uri).Result;
+                HttpResponseMessage response = client.PostAsync(builder.Uri, content).Result;
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Web;
 using Newtonsoft.Json;
 using PribeTec;
 
@@ -93,7 +94,8 @@ namespace WebApi
                         body = true;
                         break;
                     case "api/AuthenticateUser":
-                        var user = _data.Users.Find(u => u.Login == query["userLogin"] && u.Password == query["password"]);
+                        var form = HttpUtility.ParseQueryString(ReadBody(context.Request));
+                        var user = _data.Users.Find(u => u.Login == form["userLogin"] && u.Password == form["password"]);
                         if (user == null)
                             status = 401;
                         else
@@ -148,14 +150,16 @@ namespace WebApi
             context.Response.Close();
         }
 
+        private static string ReadBody(HttpListenerRequest request)
+        {
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                return reader.ReadToEnd();
+        }
+
         private bool ReceiveJob(HttpListenerRequest request)
         {
-            string text;
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                text = reader.ReadToEnd();
-
             // The client serializes the package, then posts that text as a JSON string.
-            var package = JsonConvert.DeserializeObject<JobPackage>(JsonConvert.DeserializeObject<string>(text));
+            var package = JsonConvert.DeserializeObject<JobPackage>(JsonConvert.DeserializeObject<string>(ReadBody(request)));
             if (package == null || package.JobDataList == null || package.JobDataList.Count == 0)
                 return false;
 

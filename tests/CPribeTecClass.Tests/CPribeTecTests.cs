@@ -121,6 +121,7 @@ namespace CPribeTecClass.Tests
         [Fact]
         public void LetsGO_LoadsTheUserAndOnlyTheCompanysAircraft_AndFailsOnAWrongPassword()
         {
+            // The stand-in takes the login from the POST body alone, never from the URL.
             LogIn();
             Assert.Equal(_user.UserId, Globals._user.UserId);
             Assert.Equal(_user.CompanyId, Globals._user.CompanyId);
