@@ -104,9 +104,9 @@ namespace CSharp
             }
         }
 
-        public void GetAircraftLogs(Guid _strID)
+        public void GetAircraftLogs(Guid aircraftId)
         {
-            _selectAircraftId = _strID;
+            _selectAircraftId = aircraftId;
             try
             {
                 //GET REQUEST
@@ -124,7 +124,7 @@ namespace CSharp
             }
         }
 
-        public bool DownloadSelectedLogData(Guid _strID)
+        public bool DownloadSelectedLogData(Guid logId)
         {
             bool ret = false;
             
@@ -133,7 +133,7 @@ namespace CSharp
                 //GET REQUEST
 
                 var builder = new UriBuilder(Globals._baseUrl + Globals._getAircraftLogDataAPI);
-                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + _strID.ToString();
+                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + logId.ToString();
 
                 HttpResponseMessage response = Globals._httpClient.GetAsync(builder.Uri).Result;
                 AircraftLogData _aircraftLogData = response.Content.ReadAsAsync<AircraftLogData>().Result;
@@ -203,10 +203,10 @@ namespace CSharp
             return JsonConvert.DeserializeObject<bool>(strResponse);
         }
 
-        public void UploadSelectedJobData(Guid _strID, string notes = "")
+        public void UploadSelectedJobData(Guid aircraftId, string notes = "")
         {
             _IsMessageSent = false;
-            _selectAircraftId = _strID;
+            _selectAircraftId = aircraftId;
 
             try
             {
@@ -247,10 +247,10 @@ namespace CSharp
             }
         }
 
-        public void UploadSelectedPMHData(Guid _strID, string notes = "")
+        public void UploadSelectedPMHData(Guid aircraftId, string notes = "")
         {
             _IsMessageSent = false;
-            _selectAircraftId = _strID;
+            _selectAircraftId = aircraftId;
 
             try
             {
@@ -267,7 +267,7 @@ namespace CSharp
                 //GET REQUEST
 
                 var builder = new UriBuilder(Globals._baseUrl + Globals._getAircraftLogDataAPI);
-                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + _strID.ToString();
+                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + aircraftId.ToString();
 
                 HttpResponseMessage response = Globals._httpClient.GetAsync(builder.Uri).Result;
                 AircraftLogData _aircraftLogData = response.Content.ReadAsAsync<AircraftLogData>().Result;
@@ -301,10 +301,10 @@ namespace CSharp
             }
         }
 
-        public void UploadSelectedPMDData(Guid _strID, string notes = "")
+        public void UploadSelectedPMDData(Guid aircraftId, string notes = "")
         {
             _IsMessageSent = false;
-            _selectAircraftId = _strID;
+            _selectAircraftId = aircraftId;
 
             try
             {
@@ -321,7 +321,7 @@ namespace CSharp
                 //GET REQUEST
 
                 var builder = new UriBuilder(Globals._baseUrl + Globals._getAircraftLogDataAPI);
-                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + _strID.ToString();
+                builder.Query = "userId=" + Globals._user.UserId.ToString() + "&logId=" + aircraftId.ToString();
 
                 HttpResponseMessage response = Globals._httpClient.GetAsync(builder.Uri).Result;
                 AircraftLogData _aircraftLogData = response.Content.ReadAsAsync<AircraftLogData>().Result;
