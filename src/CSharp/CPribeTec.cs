@@ -73,9 +73,7 @@ namespace CSharp
         public bool LetsGO()
         {            
             bool ret = false;
-            string _userLogin = Globals._userLogin;
-            string _password = Globals._password;
-            if (AuthenticateUser(_userLogin, _password)) {
+            if (AuthenticateUser(Globals._userLogin, Globals._password)) {
                 GetAircraftList();
                 if (Globals._aircraftList.Count > 0) {
                     ret = true;
@@ -218,10 +216,9 @@ namespace CSharp
                     UserId = Globals._user.UserId
                 };
 
-                JobDataModel jobData = new JobDataModel();
                 string json = File.ReadAllText(_selectedJobFile);
 
-                jobData = new JobDataModel()
+                JobDataModel jobData = new JobDataModel()
                 {
                     AircraftId = _selectAircraftId,
                     JobData = json,
@@ -262,8 +259,6 @@ namespace CSharp
                     UserId = Globals._user.UserId
                 };
 
-                JobDataModel jobData = new JobDataModel();
-
                 //GET REQUEST
 
                 var builder = new UriBuilder(Globals._baseUrl + Globals._getAircraftLogDataAPI);
@@ -274,7 +269,7 @@ namespace CSharp
 
                 string json = File.ReadAllText(_selectedJobFile);
 
-                jobData = new JobDataModel()
+                JobDataModel jobData = new JobDataModel()
                 {
                     AircraftId = _selectAircraftId,
                     JobData = json,
@@ -316,8 +311,6 @@ namespace CSharp
                     UserId = Globals._user.UserId
                 };
 
-                JobDataModel jobData = new JobDataModel();
-
                 //GET REQUEST
 
                 var builder = new UriBuilder(Globals._baseUrl + Globals._getAircraftLogDataAPI);
@@ -328,7 +321,7 @@ namespace CSharp
 
                 var bytes = File.ReadAllBytes(_selectedJobFile);
 
-                jobData = new JobDataModel()
+                JobDataModel jobData = new JobDataModel()
                 {
                     AircraftId = _selectAircraftId,
                     JobData = bytes,
